@@ -1,0 +1,11 @@
+namespace Dalrotix.Common.Configuration
+{
+    public enum ContentExtractionDataType
+    {
+        Text,
+        InnerHtml,
+        Attribute,
+        Regex,
+        OuterHtml
+    }
+}

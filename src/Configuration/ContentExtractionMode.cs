@@ -1,0 +1,7 @@
+namespace Dalrotix.Common.Configuration
+{
+    public enum ContentExtractionMode
+    {
+        CssPath
+    }
+}

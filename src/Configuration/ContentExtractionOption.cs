@@ -1,0 +1,9 @@
+namespace Dalrotix.Common.Configuration
+{
+    public enum ContentExtractionOption
+    {
+        Auto,
+        Dom,
+        Off
+    }
+}

@@ -1,0 +1,8 @@
+namespace Dalrotix.Common.Configuration
+{
+    public enum HttpAuthType
+    {
+        Basic,
+        Ntlm
+    }
+}

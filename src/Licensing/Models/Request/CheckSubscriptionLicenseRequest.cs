@@ -1,0 +1,6 @@
+namespace Dalrotix.Common.Licensing.Models.Request
+{
+    public class CheckSubscriptionLicenseRequest : LicensedReportRequest
+    {
+    }
+}

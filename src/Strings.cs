@@ -1,0 +1,6 @@
+namespace Dalrotix.Common
+{
+    public class Strings
+    {
+    }
+}
