@@ -1,4 +1,4 @@
-namespace Dalrotix.Common
+namespace Dalrotix.Common.Strings
 {
     public class Strings
     {

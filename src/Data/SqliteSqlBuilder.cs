@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Text;
 using Dalrotix.Common.Extensions;
 using Dalrotix.Common.Utilities;
-using Dalrotix.Common.Utilities.ObjectPools;
+using static Dalrotix.Common.Utilities.ObjectPools;
 using System.Globalization;
 
 namespace Dalrotix.Common.Data

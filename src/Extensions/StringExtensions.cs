@@ -201,6 +201,20 @@ public static partial class StringExtensions
     }   
 
     /// <summary>
+    /// Split a camel or pascal cased span into words, never leaving two spaces in a row.
+    /// </summary>
+    /// <param name="input">The <see cref="ReadOnlySpan{T}"/> to split.</param>
+    /// <returns>The split <see cref="string"/></returns>
+    public static string SplitCamelCase(this ReadOnlySpan<char> input)
+    {
+        // The outer pass splits an acronym from the next word ("HTMLParser"), the inner one a
+        // lowercase letter from what follows ("helloWorld"); both also match next to an existing
+        // space, so runs of spaces are joined into one.
+        var split = SplitCamelCaseRegexInner.Replace(SplitCamelCaseRegexOuter.Replace(input.ToString(), "$1 $2"), "$1 $2");
+        return string.Join(' ', split.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+    }
+
+    /// <summary>
     /// Returns a datetime that represents a unix timestamp.
     /// </summary>
     /// <param name="unixTimeStamp">A timestamp in unixtime.</param>
@@ -503,6 +517,33 @@ public static partial class StringExtensions
         }
 
         return source.Length != index ? new string(dest[..index]) : source.ToString();
+    }
+
+    /// <summary>
+    /// Convert a string to only contain Unicode letters, numbers, and single spaces.
+    /// </summary>
+    /// <param name="input">The input to remove all special characters from.</param>
+    /// <returns>The final string without special characters.</returns>
+    public static string RemoveSpecialCharactersFromUnicodeText(this string input)
+    {
+        char[]? charBuffer = null;
+        // The result is never longer than the input: up to 256 characters live on the stack,
+        // larger inputs rent a pooled array that is handed back in the finally block.
+        Span<char> buffer = input.Length <= 256
+            ? stackalloc char[input.Length]
+            : (charBuffer = ArrayPool<char>.Shared.Rent(input.Length)).AsSpan(0, input.Length);
+
+        try
+        {
+            return RemoveSpecialCharacters(input.AsSpan(), buffer);
+        }
+        finally
+        {
+            if (charBuffer is not null)
+            {
+                ArrayPool<char>.Shared.Return(charBuffer);
+            }
+        }
     }
 
     /// <summary>

@@ -3,7 +3,7 @@
  * items. Interpolate is a plain static entry point that forwards to the Interpolation extension
  * method.
  */
-using Dalrotix.Common.Utilities.ObjectPools;
+using static Dalrotix.Common.Utilities.ObjectPools;
 
 namespace Dalrotix.Common.Extensions;
 

@@ -46,7 +46,7 @@ public sealed class RepeatedEventLog
 	}
 
 	/// <returns>true when this cause has not been logged before and should be logged now</returns>
-	public bool ShouldLog(ILogger logger, string template, Exception? exception = null, string? detail = null)
+	public bool ShouldLog(Serilog.ILogger logger, string template, Exception? exception = null, string? detail = null)
 	{
 		ArgumentNullException.ThrowIfNull(logger);
 		ArgumentNullException.ThrowIfNull(template);
@@ -113,9 +113,9 @@ public sealed class RepeatedEventLog
 	/// </summary>
 	readonly record struct Cause(string Template, string? ExceptionType, string? ExceptionSite, string? Detail);
 
-	sealed class Counter(ILogger logger)
+	sealed class Counter(Serilog.ILogger logger)
 	{
-		public readonly ILogger Logger = logger;
+		public readonly Serilog.ILogger Logger = logger;
 		public long Occurrences;
 		long _reported;
 

@@ -78,14 +78,14 @@ namespace Dalrotix.Common.Logging
 
         public void Write(LogEventLevel level, string messageTemplate, params object[] propertyValues)
         {
-            Serilog.Events.LogEventLevel l = level;
+            Serilog.Events.LogEventLevel l = (Serilog.Events.LogEventLevel)level;
 
             _fileLogger?.Write(l, messageTemplate, propertyValues);
         }
 
         public void Write(LogEventLevel level, Exception exception, string messageTemplate, params object[] propertyValues)
         {
-            Serilog.Events.LogEventLevel l = level;
+            Serilog.Events.LogEventLevel l = (Serilog.Events.LogEventLevel)level;
 
             _fileLogger?.Write(l, exception, messageTemplate, propertyValues);
         }

@@ -25,7 +25,7 @@ public static class QueryStringBuilder
         if (obj == null)
             return string.Empty;
 
-        using var sb = new ValueStringBuilder(stackalloc char[256]);
+        var sb = new ValueStringBuilder(stackalloc char[256]);
         if (!string.IsNullOrEmpty(prefix))
             sb.Append(prefix);
 
@@ -134,7 +134,7 @@ public static class QueryStringBuilder
         if (obj == null)
             return string.Empty;
 
-        using var sb = new ValueStringBuilder(stackalloc char[256]);
+        var sb = new ValueStringBuilder(stackalloc char[256]);
         if (!string.IsNullOrEmpty(prefix))
             sb.Append(prefix);
 

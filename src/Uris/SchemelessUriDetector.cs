@@ -1,4 +1,5 @@
 using Dalrotix.Common.Extensions;
+using Dalrotix.Common.IO;
 using System.Buffers;
 using System.Collections.Frozen;
 
@@ -58,8 +59,8 @@ public sealed class SchemelessUriDetector
     private static FrozenSet<string> GetTlds()
     {
         return
-            "Dalrotix.Common.Uris.Resources.tlds-alpha-by-domain.txt".EmbeddedResourceToString(
-                    typeof(SchemelessUriDetector).Assembly)
+            typeof(SchemelessUriDetector).Assembly.GetManifestResourceString(
+                    "Dalrotix.Common.Uris.Resources.tlds-alpha-by-domain.txt")
                 .Split(Environment.NewLine.ToCharArray(), StringSplitOptions.RemoveEmptyEntries)
                 .Where(l => l.Length > 0 && l[0] != '#')
                 .ToFrozenSet(StringComparer.OrdinalIgnoreCase);

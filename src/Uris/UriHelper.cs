@@ -8,7 +8,7 @@ using Dalrotix.Common.Extensions.SpanSplitter;
 using Dalrotix.Common.Hashing;
 using Dalrotix.Common.Statics.MemoryReducers;
 using Dalrotix.Common.Utilities;
-using Dalrotix.Json.Serializers;
+using Char = Dalrotix.Common.Statics.MemoryReducers.Char;
 
 namespace Dalrotix.Common.Uris;
 

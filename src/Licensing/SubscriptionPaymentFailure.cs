@@ -1,0 +1,6 @@
+namespace Dalrotix.Common.Licensing
+{
+    public class SubscriptionPaymentFailure
+    {
+    }
+}
