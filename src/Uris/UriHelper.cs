@@ -735,13 +735,14 @@ public static class UriHelper
 
 		try
 		{
-			// Get the part after the semicolon,
-			// E.g. "34,URL=https://example.org/" => "URL=https://example.org/"
+			// Get the part after the semicolon, then the text after its '=',
+			// E.g. "34; URL=https://example.org/" => " URL=https://example.org/" => "https://example.org/"
 			SplitEnumerator enumerator = new(httpHeaderRefreshValue.AsSpan(), Separaters.Semicolon);
+			_ = enumerator.MoveNext();
 			_ = enumerator.MoveNext();
 			var currentSlice = enumerator.Current.Characters;
 			int indexEquals = currentSlice.IndexOf(Char.Equals);
-			return (true, currentSlice[^(currentSlice.Length - indexEquals)..].ToString());
+			return (true, currentSlice[(indexEquals + 1)..].ToString());
 		}
 		catch
 		{
