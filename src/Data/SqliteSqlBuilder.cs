@@ -276,7 +276,7 @@ namespace Dalrotix.Common.Data
                 // remove the last ","
                 sbProps[^1] = ' ';
 
-                sbQuery.Append($"INSERT INTO {type.Name}({sbProps})");
+                sbQuery.Append($"INSERT INTO {tableName}({sbProps})");
                 sbQuery.Append(" VALUES ");
 
                 var getters = FastReflection.GetPropertyGetters(propertyCollection.Select(p => p.PropertyInfo).ToArray());
