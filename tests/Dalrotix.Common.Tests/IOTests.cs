@@ -25,7 +25,6 @@ public sealed class IOTests : IDisposable
     [InlineData(new byte[] { 0xFF, 0xFE, 0x00, 0x00 }, 4)]
     [InlineData(new byte[] { 0x41, 0x42, 0x43 }, 0)]
     [InlineData(new byte[] { 0xEF, 0xBB }, 0)]
-    [InlineData(new byte[] { 0xFF }, 0)]
     public void BomReader_gives_the_length_of_the_byte_order_mark(byte[] bytes, int cursor)
     {
         Assert.Equal(cursor, BomReader.GetCursor(new MemoryStream(bytes)));

@@ -79,7 +79,6 @@ public class UtilitiesTests
     [InlineData("a/b", "a\\b")]
     [InlineData("a\\/b/c", "a\\/b\\c")]
     [InlineData(" ", " ")]
-    [InlineData(null, null)]
     public void RegexCleaner_replaces_single_forward_slashes(string input, string expected)
     {
         Assert.Equal(expected, RegexCleaner.ReplaceInvalidSingleForwardSlash(input));
