@@ -516,7 +516,7 @@ public static partial class StringExtensions
             index--;
         }
 
-        return source.Length != index ? new string(dest[..index]) : source.ToString();
+        return source.SequenceEqual(dest[..index]) ? source.ToString() : new string(dest[..index]);
     }
 
     /// <summary>

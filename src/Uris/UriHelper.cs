@@ -157,14 +157,14 @@ public static class UriHelper
 			if (url.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
 			    || url.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
 			{
-				if (Uri.TryCreate(rawUrl, UriKind.Absolute, out Uri? uriResult))
+				if (Uri.TryCreate(url, UriKind.Absolute, out Uri? uriResult))
 				{
 					return uriResult.Host;
 				}
 			}
 			else
 			{
-				if (Uri.TryCreate("https://" + rawUrl, UriKind.Absolute, out Uri? defaultHttps))
+				if (Uri.TryCreate("https://" + url, UriKind.Absolute, out Uri? defaultHttps))
 				{
 					return defaultHttps.Host;
 				}
@@ -568,7 +568,7 @@ public static class UriHelper
 			var host = uri.Host;
 			var tld = uri.Tld();
 
-			return host.Replace(tld, string.Empty)
+			return host[..^tld.Length]
 			           .Split('.', StringSplitOptions.RemoveEmptyEntries)
 			           .LastOrDefault() + tld;
 		}

@@ -99,6 +99,7 @@ public class ConfigurationTests
         Assert.Equal(item.KeyHash.ToString().Replace("-", "0"), item.JoinAlias());
         Assert.DoesNotContain("-", item.JoinAlias());
         Assert.Equal("Café 2|True|True||0", new ContentSearchItem { Name = "Café 2" }.Key);
+        Assert.Equal("Stock Level|True|True||0", new ContentSearchItem { Name = "Stock\tLevel" }.Key);
         Assert.Equal("a &lt;b&gt;", new ContentSearchItem { Name = "a <b>" }.DisplayName());
 
         var extraction = new ContentExtractionItem { Name = "price", Path = ".p", UrlPaths = "/x" };

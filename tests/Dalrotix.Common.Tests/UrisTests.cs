@@ -75,6 +75,7 @@ public class UrisTests
 
         Assert.Equal(".co.uk", uri.Tld());
         Assert.Equal("example.co.uk", uri.ToRootUrl());
+        Assert.Equal("company.com", new Uri("https://www.company.com/a").ToRootUrl());
         Assert.Equal("https://example.co.uk/", uri.ToRootUri()!.AbsoluteUri);
         Assert.Equal(".com", new TldLookup().Lookup(new Uri("https://a.b.example.com/")));
         Assert.Equal(".zz", new TldLookup().Lookup(new Uri("https://a.zz/")));
@@ -102,6 +103,7 @@ public class UrisTests
 
         Assert.Equal("example.com", " https://example.com/a ".ExtractHost());
         Assert.Equal("example.com", "example.com/a".ExtractHost());
+        Assert.Equal("example.net", "  example.net  ".ExtractHost());
         Assert.Null(((string)null).ExtractHost());
 
         Assert.True("HTTPS://x".IsHttpProtocol());
