@@ -399,9 +399,9 @@ public static class UriHelper
 				sb.Append(uri.Scheme);
 				sb.Append(uri.Authority);
 				sb.Append(uri.AbsolutePath);
-				foreach (char q in uri.Query.Order())
+				foreach (string q in uri.Query.TrimStart('?').Split('&').Order(StringComparer.Ordinal))
 				{
-					sb.Append(q);
+					sb.Append('&').Append(q);
 				}
 
 				return StringHasher.HashText(sb.ToString());

@@ -7,9 +7,9 @@ namespace Dalrotix.Common.Uris;
 /// </summary>
 public static class UriMimeTyperMapper
 {
-    private static readonly int MaximumFileExtensionLength = 5;
+    private static readonly int MaximumFileExtensionLength = 12;
 
-    private static readonly int MinimumFileExtensionLength = 3;
+    private static readonly int MinimumFileExtensionLength = 2;
 
     private static readonly Dictionary<string, string> Mappings = InitMimeMappings();
 
@@ -231,7 +231,7 @@ public static class UriMimeTyperMapper
                 (".movie", "video/x-sgi-movie"),
                 (".mp2", "video/mpeg"),
                 (".mp3", "audio/mpeg"),
-                (".mp4", "audio/mpeg"),
+                (".mp4", "video/mp4"),
                 (".mpa", "video/mpeg"),
                 (".mpe", "video/mpeg"),
                 (".mpeg", "video/mpeg"),
@@ -357,7 +357,7 @@ public static class UriMimeTyperMapper
                 (".tr", "application/x-troff"),
                 (".trm", "application/x-msterminal"),
                 (".tsv", "text/tab-separated-values"),
-                (".ttf", "application/octet-stream"),
+                (".ttf", "font/ttf"),
                 (".txt", "text/plain"),
                 (".u32", "application/octet-stream"),
                 (".uls", "text/iuls"),

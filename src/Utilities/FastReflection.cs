@@ -131,7 +131,7 @@ public static class FastReflection
             
             foreach (var property in properties)
             {
-                if (property.CanRead)
+                if (property.CanRead && property.GetIndexParameters().Length == 0)
                 {
                     dict[property.Name] = CreateGetter(property);
                 }

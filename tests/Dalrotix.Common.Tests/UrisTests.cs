@@ -170,6 +170,7 @@ public class UrisTests
 
         Assert.Equal(StringHasher.HashText("example.com"), uri.HostHash());
         Assert.Equal(new Uri("https://example.com/a?a=1&b=2").NormalizeHash(1), uri.NormalizeHash(2));
+        Assert.NotEqual(new Uri("https://example.com/a?a=1&b=2").NormalizeHash(1), new Uri("https://example.com/a?a=2&b=1").NormalizeHash(1));
         Assert.Equal(7, new Uri("https://example.com/a").NormalizeHash(7));
         Assert.Equal(new Uri("http://example.com/a").WithoutProtocolHash(), new Uri("https://example.com/a#x").WithoutProtocolHash());
         Assert.Equal(0, ((Uri)null).UriHash());
@@ -189,6 +190,9 @@ public class UrisTests
     [Theory]
     [InlineData("/img/a.PNG", "image/png")]
     [InlineData("/a/report.docx", "application/vnd.openxmlformats-officedocument.wordprocessingml.document")]
+    [InlineData("/a/clip.mp4", "video/mp4")]
+    [InlineData("/a/archive.z", "application/x-compress")]
+    [InlineData("/a/manual.texinfo", "application/x-texinfo")]
     [InlineData("/a.unknown", "application/octet-stream")]
     [InlineData("/a.qqq", "application/octet-stream")]
     [InlineData("/noextension", "application/octet-stream")]

@@ -50,6 +50,7 @@ public class UtilitiesTests
         var getters = FastReflection.GetAllPropertyGetters<Page>();
         Assert.Equal(["Depth", "Title"], getters.Keys.Order());
         Assert.Equal("Home", getters["Title"](page));
+        Assert.Equal(3, FastReflection.GetAllPropertyGetters<List<int>>()["Count"](new List<int> { 1, 2, 3 }));
 
         var bulk = FastReflection.GetPropertyGetters([depth, title]);
         Assert.Equal([2, "Home"], bulk.Select(g => g(page)));
