@@ -273,6 +273,10 @@ namespace Dalrotix.Common.Data
                     }
                 }
 
+                // nothing to insert when every eligible property is null in every item
+                if (propertyCollection.Count == 0)
+                    return null;
+
                 // remove the last ","
                 sbProps[^1] = ' ';
 
@@ -321,7 +325,7 @@ namespace Dalrotix.Common.Data
         public static string BulkPreparedInsert<T>(bool includeObjectTypeAsString = false)
         {
             var type = typeof(T);
-            var cacheKey = string.Intern(string.Format(PreparedInsertKey, type.Name));
+            var cacheKey = string.Intern(string.Format(PreparedInsertKey, includeObjectTypeAsString ? type.Name + ":object" : type.Name));
 
             // if we have cached the query statement already, then use it.
             if (SqlStatements.TryGetValue(cacheKey, out var value))

@@ -86,6 +86,7 @@ public static class DirectoryManager
 		var message = ex.Message ?? string.Empty;
 
 		return message.Contains("Device or resource busy", StringComparison.Ordinal)
+			|| message.Contains("Directory not empty", StringComparison.Ordinal)
 			|| message.Contains(".nfs", StringComparison.Ordinal);
 	}
 	

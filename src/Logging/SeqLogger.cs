@@ -103,6 +103,7 @@ namespace Dalrotix.Common.Logging
         public void Disable()
         {
             Log.CloseAndFlush();
+            (_fileLogger as IDisposable)?.Dispose();
             EnableErrorsOnly();
         }
 

@@ -67,7 +67,7 @@ public sealed class TldLookup
         {
             // Instances from the logging constructor load here on first use; the parameterless
             // constructor has already loaded and leaves _logger null, so its errors go unlogged.
-            if (Tlds1 is null or { Count: 0 })
+            if (!_initialized)
             {
                 LoadTlds();
             }

@@ -205,9 +205,11 @@ public static class UrlQueryStripper
         // Get the path portion (before '?')
         var pathSpan = url[..queryIndex];
         
-        // Extract the filename (after last '/')
+        // Extract the filename (after last '/'); a host with no path, whose last '/' ends "//", has none
         var lastSlashIndex = pathSpan.LastIndexOf('/');
-        var filenameSpan = lastSlashIndex == -1 ? pathSpan : pathSpan[(lastSlashIndex + 1)..];
+        var filenameSpan = lastSlashIndex == -1 ? pathSpan
+            : lastSlashIndex > 0 && pathSpan.IndexOf("//") == lastSlashIndex - 1 ? ReadOnlySpan<char>.Empty
+            : pathSpan[(lastSlashIndex + 1)..];
         
         // Extract extension (after last '.')
         var lastDotIndex = filenameSpan.LastIndexOf('.');
