@@ -193,7 +193,7 @@ public class UrisTests
     [InlineData("/a/clip.mp4", "video/mp4")]
     [InlineData("/a/archive.z", "application/x-compress")]
     [InlineData("/a/manual.texinfo", "application/x-texinfo")]
-    [InlineData("/a.unknown", "application/octet-stream")]
+    [InlineData("/a.notamappedtype", "application/octet-stream")]
     [InlineData("/a.qqq", "application/octet-stream")]
     [InlineData("/noextension", "application/octet-stream")]
     [InlineData("", "application/octet-stream")]
