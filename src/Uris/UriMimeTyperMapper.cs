@@ -50,7 +50,7 @@ public static class UriMimeTyperMapper
         mappings.TryAdd(fileExtension, mimeType);
     }
 
-    [DynamicDependency(DynamicallyAccessedMemberTypes.PublicConstructors, "System.Collections.Generic.Mappings<System.String,System.String>", "System.Private.CoreLib")]
+    [DynamicDependency(DynamicallyAccessedMemberTypes.PublicConstructors, "System.Collections.Generic.Dictionary`2", "System.Private.CoreLib")]
     private static Dictionary<string, string> InitMimeMappings()
     {
         Dictionary<string, string> map = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
