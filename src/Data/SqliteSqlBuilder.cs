@@ -215,8 +215,8 @@ namespace Dalrotix.Common.Data
         public static string BulkInsert<T>(string tableName, Type type, IEnumerable<T> items, 
             bool includeObjectTypeAsString = false)
         {
-            var itemCount = items.ToImmutableArray();
-            if (!itemCount.HasItems())
+            var itemArray = items.ToImmutableArray();
+            if (!itemArray.HasItems())
                 return null;
 
             var sbProps = StringBuilderPool.Get();
@@ -249,9 +249,9 @@ namespace Dalrotix.Common.Data
                     {
                         // Skip all NULLs - we need to find at least 1 thing in this item with a value
                         var atLeastOneNonNullValue = false;
-                        foreach (var i in itemCount)
+                        foreach (var item in itemArray)
                         {
-                            var propValue = FastReflection.GetPropertyValue(i, propertyInfo);
+                            var propValue = FastReflection.GetPropertyValue(item, propertyInfo);
                             if (propValue == null)
                                 continue;
 
@@ -285,7 +285,7 @@ namespace Dalrotix.Common.Data
 
                 var getters = FastReflection.GetPropertyGetters(propertyCollection.Select(p => p.PropertyInfo).ToArray());
 
-                foreach (var item in itemCount)
+                foreach (var item in itemArray)
                 {
                     sbQuery.Append('(');
                     for (var i = 0; i < propertyCollection.Count; i++)
