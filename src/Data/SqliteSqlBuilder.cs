@@ -447,8 +447,7 @@ namespace Dalrotix.Common.Data
 
             if (propertyType == typeof(bool))
             {
-                var b = ((bool) value) == true ? 1 : 0;
-                sql.Append(b);
+                sql.Append((bool)value ? 1 : 0);
                 return;
             }
 
