@@ -91,8 +91,8 @@ public static class StringBuilderExtensions
         {
             // Trace for "a AND ": removing 4 drops "AND " and leaves "a ", keeping the space
             // before AND. Removing 5 leaves "a".
-            var removeByFour = keepFinalSpace ? 4 : 5;
-            source.Remove(source.Length - removeByFour, removeByFour);
+            var removeCount = keepFinalSpace ? 4 : 5;
+            source.Remove(source.Length - removeCount, removeCount);
         }
     }
 
