@@ -35,8 +35,8 @@ namespace Dalrotix.Common.Logging
 
         public SeqLogger(string logSavePath = null)
         {
-            Assembly a = Assembly.GetAssembly(typeof(SeqLogger));
-            _currentVersion = a.GetName().Version.ToString();
+            Assembly assembly = Assembly.GetAssembly(typeof(SeqLogger));
+            _currentVersion = assembly.GetName().Version.ToString();
             _logSavePath = logSavePath;
         }
 
@@ -78,16 +78,12 @@ namespace Dalrotix.Common.Logging
 
         public void Write(LogEventLevel level, string messageTemplate, params object[] propertyValues)
         {
-            Serilog.Events.LogEventLevel l = (Serilog.Events.LogEventLevel)level;
-
-            _fileLogger?.Write(l, messageTemplate, propertyValues);
+            _fileLogger?.Write((Serilog.Events.LogEventLevel)level, messageTemplate, propertyValues);
         }
 
         public void Write(LogEventLevel level, Exception exception, string messageTemplate, params object[] propertyValues)
         {
-            Serilog.Events.LogEventLevel l = (Serilog.Events.LogEventLevel)level;
-
-            _fileLogger?.Write(l, exception, messageTemplate, propertyValues);
+            _fileLogger?.Write((Serilog.Events.LogEventLevel)level, exception, messageTemplate, propertyValues);
         }
 
         public void SeqException(Serilog.Events.LogEventLevel logEventLevel, string messageTemplate, params object[] propertyValues)
