@@ -19,7 +19,7 @@ public static class Sha256Hasher
 	/// </summary>
 	public static void Hash(ReadOnlySpan<byte> input, Span<byte> output)
 	{
-		if (output.Length < 32) // SHA256 requires at least 32 bytes.
+		if (output.Length < SHA256.HashSizeInBytes) // SHA256 requires at least 32 bytes.
 			throw new ArgumentException("Output buffer must be at least 32 bytes.", nameof(output));
 
 		using var sha256 = SHA256.Create();
