@@ -17,13 +17,13 @@ public sealed class TldLookup
 	private readonly ILogger _logger;
 
 	// First-level Top Level Domains, like .com
-	private static readonly List<string> Tlds1 = [];
+	private static readonly List<string> FirstLevelTlds = [];
 
 	// Second-level Top Level domains, usually country specific for specificity, like .co.uk
-	private static readonly List<string> Tlds2 = [];
+	private static readonly List<string> SecondLevelTlds = [];
 
 	// Third-level Top Level domains, usually country specific for specificity, like .org.au
-	private static readonly List<string> Tlds3 = [];
+	private static readonly List<string> ThirdLevelTlds = [];
 
 	public TldLookup(ILogger logger)
 	{
@@ -42,9 +42,9 @@ public sealed class TldLookup
 	public static List<string> List()
 	{
 		List<string> returnVal = new List<string>();
-		returnVal.AddRange(Tlds1);
-		returnVal.AddRange(Tlds2);
-		returnVal.AddRange(Tlds3);
+		returnVal.AddRange(FirstLevelTlds);
+		returnVal.AddRange(SecondLevelTlds);
+		returnVal.AddRange(ThirdLevelTlds);
 
 		return returnVal;
 	}
@@ -72,21 +72,21 @@ public sealed class TldLookup
                 LoadTlds();
             }
 
-            if (Tlds1 is { Count: > 0 })
+            if (FirstLevelTlds is { Count: > 0 })
             {
-                foreach (var t in Tlds3)
+                foreach (var t in ThirdLevelTlds)
                 {
                     if (hostAsSpan.EndsWith(t, StringComparison.OrdinalIgnoreCase))
                         return t;
                 }
 
-                foreach (var t in Tlds2)
+                foreach (var t in SecondLevelTlds)
                 {
                     if (hostAsSpan.EndsWith(t, StringComparison.OrdinalIgnoreCase))
                         return t;
                 }
 
-                foreach (var t in Tlds1)
+                foreach (var t in FirstLevelTlds)
                 {
                     if (hostAsSpan.EndsWith(t, StringComparison.OrdinalIgnoreCase))
                         return t;
@@ -142,9 +142,9 @@ public sealed class TldLookup
         try
         {
             // Clear the lists
-            Tlds1.Clear();
-            Tlds2.Clear();
-            Tlds3.Clear();
+            FirstLevelTlds.Clear();
+            SecondLevelTlds.Clear();
+            ThirdLevelTlds.Clear();
 
             for (var i = 0; i < tlds.Count; i++)
             {
@@ -155,19 +155,19 @@ public sealed class TldLookup
                 {
                 case 0 when t.Length > 0:
                 {
-                    Tlds1.Add("." + t.Trim());
+                    FirstLevelTlds.Add("." + t.Trim());
 
                     break;
                 }
                 case 1 when t.Length > 0:
                 {
-                    Tlds2.Add("." + t.Trim());
+                    SecondLevelTlds.Add("." + t.Trim());
 
                     break;
                 }
                 case 2 when t.Length > 0:
                 {
-                    Tlds3.Add("." + t.Trim());
+                    ThirdLevelTlds.Add("." + t.Trim());
 
                     break;
                 }
