@@ -29,7 +29,7 @@ public static class StreamExtensions
         {
             var buffer = new byte[4096];
             int read;
-            while ((read = self.Read(buffer, 0, 4096)) > 0)
+            while ((read = self.Read(buffer, 0, buffer.Length)) > 0)
             {
                 ms.Write(buffer, 0, read);
             }
